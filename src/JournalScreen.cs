@@ -16,6 +16,7 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
 
 namespace RelicLoadoutJournal
@@ -68,6 +69,7 @@ namespace RelicLoadoutJournal
         private readonly GameObject[] markers = new GameObject[StripSize];
         private RectTransform overlay, sheet, play, viewport;
         private Button launcher, newer, older, previous, next, back;
+        private ControlHint submitHint, cancelHint;
         /// <summary>
         /// These are delegates to TitleScreenManager's non-public OpenOverlay and CloseOverlay,
         /// bound by reflection and called with title as the instance.
@@ -224,6 +226,8 @@ namespace RelicLoadoutJournal
             // 122×36, so it is centred on x = 329 + 61 = 390, half of the page width.
             back = PageButton("Back", 329, 488, Close);
             Place((RectTransform)back.transform, 329, 488, 122, 36);
+            submitHint = new ControlHint(sheet, "Select", 30, Label);
+            cancelHint = new ControlHint(sheet, "Back", 540, Label);
         }
 
         /// <summary>
@@ -278,9 +282,13 @@ namespace RelicLoadoutJournal
                 return;
             }
             Fit();
+            var input = EventSystem.current?.currentInputModule as InputSystemUIInputModule;
+            bool gamepad = GamepadManager.Instance.IsGamepadInUse();
+            submitHint.Refresh(input?.submit?.action, gamepad);
+            cancelHint.Refresh(input?.cancel?.action, gamepad);
             // The stock settings selections can still tick beneath this
             // overlay. Keep keyboard and Steam Deck focus on its own page.
-            if(GamepadManager.Instance.IsGamepadInUse() && EventSystem.current != null)
+            if(gamepad && EventSystem.current != null)
             {
                 GameObject selected = EventSystem.current.currentSelectedGameObject;
                 Button selectedButton;

@@ -14,7 +14,7 @@ using UnityEngine.SceneManagement;
 namespace RelicLoadoutJournal
 {
     [BepInPlugin(Guid, Name, Version)]
-    public sealed class Plugin : BaseUnityPlugin
+    public sealed partial class Plugin : BaseUnityPlugin
     {
         internal const string Guid = "com.sfk.relicloadoutjournal";
         internal const string Name = "Relic Loadout Journal";
@@ -53,6 +53,9 @@ namespace RelicLoadoutJournal
             // created.
             Harmony.Patch(AccessTools.Method(typeof(TitleScreenManager), "Awake"),
                 postfix: new HarmonyMethod(typeof(Plugin), nameof(TitlePostfix)));
+            // The [HarmonyPatch] handlers (run complete, back action) go under the same id, so
+            // UnpatchSelf removes them too.
+            Harmony.PatchAll(typeof(Plugin).Assembly);
         }
 
         private static void TitlePostfix(TitleScreenManager __instance)
@@ -91,6 +94,10 @@ namespace RelicLoadoutJournal
         /// <summary>
         /// Removes every patch registered under this plugin's Harmony id.
         /// </summary>
-        protected void OnDestroy() { Dispose(); Harmony.UnpatchSelf(); }
+        protected void OnDestroy()
+        {
+            Dispose(); Harmony.UnpatchSelf();
+            if (JournalScreen.Current != null) Destroy(JournalScreen.Current);
+        }
     }
 }
