@@ -43,8 +43,6 @@ namespace RelicLoadoutJournal.Host
             Frame.Tick();
         }
 
-        public BaseUnityPlugin Plugin => plugin;
-
         /// <summary>
         /// Runs one command line; false after quit.
         /// </summary>

@@ -23,7 +23,7 @@ namespace RelicLoadoutJournal
             Func<Transform, string, float, Color, TextMeshProUGUI> label)
         {
             this.caption = caption;
-            this.label = label(sheet, "", 20f, new Color32(255, 239, 202, 255));
+            this.label = label(sheet, "", 20f, JournalScreen.Parchment);
             this.label.alignment = x < 390f ? TextAlignmentOptions.Left : TextAlignmentOptions.Right;
             JournalScreen.Place(this.label.rectTransform, x, Row, Width, Height);
             this.label.gameObject.SetActive(false);
@@ -36,8 +36,9 @@ namespace RelicLoadoutJournal
         internal void Refresh(InputAction action, bool gamepad)
         {
             string control = action?.GetBindingDisplayString(InputBinding.MaskByGroup(gamepad ? "Gamepad" : "Keyboard&Mouse"));
-            label.gameObject.SetActive(!string.IsNullOrEmpty(control));
-            if (!string.IsNullOrEmpty(control)) label.text = control + "  " + caption;
+            bool bound = !string.IsNullOrEmpty(control);
+            label.gameObject.SetActive(bound);
+            if (bound) label.text = control + "  " + caption;
         }
     }
 }

@@ -56,7 +56,7 @@ namespace RelicLoadoutJournal
         private JournalButtonArt.Plates launcherPlates, actionPlates, backPlates;
         private RectTransform detailArt, detailTitle;
         private static readonly Color Gold = new Color32(255, 217, 146, 255);
-        private static readonly Color Parchment = new Color32(255, 239, 202, 255);
+        internal static readonly Color Parchment = new Color32(255, 239, 202, 255);
         private TextMeshProUGUI day, completed;
         private const int StripSize = 5;
         /// <summary>

@@ -73,9 +73,7 @@ namespace RelicLoadoutJournal
                 if (TryLoad(file, out runs, out _)) File.Copy(file, backup, true);
                 else if (!TryLoad(backup, out runs, out _)) runs = new List<CompletedRun>();
                 runs.Add(run);
-                string temporary = file + ".tmp";
-                File.WriteAllText(temporary, JsonConvert.SerializeObject(runs, Formatting.Indented));
-                File.Move(temporary, file, true);
+                File.WriteAllText(file, JsonConvert.SerializeObject(runs, Formatting.Indented));
             }
             finally
             {
@@ -124,7 +122,7 @@ namespace RelicLoadoutJournal
                 runs = JsonConvert.DeserializeObject<List<CompletedRun>>(File.ReadAllText(path));
                 if (runs == null) error = "the file holds no run list";
             }
-            catch (Exception e) when (e is IOException || e is JsonException || e is UnauthorizedAccessException)
+            catch (Exception e)
             {
                 error = e.Message;
             }

@@ -338,9 +338,7 @@ namespace UnityEngine
         }
 
         public float xMin => x;
-        public float yMin => y;
         public float xMax => x + width;
-        public float yMax => y + height;
         public Vector2 min => new Vector2(x, y);
         public Vector2 size => new Vector2(width, height);
         public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
@@ -475,11 +473,6 @@ namespace UnityEngine
             Array.Copy(colors, pixels, pixels.Length);
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            return pixels[y * width + x];
-        }
-
         /// <summary>
         /// Uploads the pixels to the GPU in Unity; there is no GPU here.
         /// </summary>
@@ -495,12 +488,13 @@ namespace UnityEngine
         }
 
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
 
+        /// <summary>
+        /// The sprite shows the whole texture here; rect and pivot only matter when drawing.
+        /// </summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite { texture = texture, rect = rect, pivot = pivot, name = texture.name };
+            return new Sprite { texture = texture, name = texture.name };
         }
     }
 }
