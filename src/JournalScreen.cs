@@ -291,12 +291,11 @@ namespace RelicLoadoutJournal
             if(gamepad && EventSystem.current != null)
             {
                 GameObject selected = EventSystem.current.currentSelectedGameObject;
-                Button selectedButton;
                 // && binds tighter than ||, so the button test only catches a selected button that
                 // is not interactable. Any lost, outside, hidden or disabled selection sends focus
                 // to the inspected slot, or to Back when there is no strip.
                 if(selected == null || !selected.transform.IsChildOf(overlay) || !selected.activeInHierarchy
-                    || selected.TryGetComponent(out selectedButton) && !selectedButton.IsInteractable())
+                    || selected.TryGetComponent(out Button selectedButton) && !selectedButton.IsInteractable())
                     Focus(visibleSlots > 0 ? slots[relicIndex - stripStart] : back);
             }
         }
@@ -369,8 +368,7 @@ namespace RelicLoadoutJournal
 
         private RelicDetail Detail(string id)
         {
-            RelicDetail detail;
-            if(!details.TryGetValue(id, out detail)) details[id] = detail = RelicDetail.Resolve(id);
+            if(!details.TryGetValue(id, out RelicDetail detail)) details[id] = detail = RelicDetail.Resolve(id);
             return detail;
         }
 

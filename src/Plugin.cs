@@ -48,7 +48,7 @@ namespace RelicLoadoutJournal
                 "Leave this as the default unless you know what it does.");
             // Every scene load disposes all cached journals and empties the cache, so the next
             // CurrentJournal call builds a new RunJournal for the current save.
-            SceneManager.sceneLoaded += (UnityEngine.Events.UnityAction<Scene, LoadSceneMode>)((s, m) => Dispose());
+            SceneManager.sceneLoaded += (s, m) => Dispose();
             // Postfix runs after the game's own Awake, each time a title screen manager is
             // created.
             Harmony.Patch(AccessTools.Method(typeof(TitleScreenManager), "Awake"),

@@ -17,9 +17,8 @@ namespace RelicLoadoutJournal
         /// </summary>
         internal static string Readable(string lines)
         {
-            string[] all = lines.Split('\n');
             var output = new System.Collections.Generic.List<string>();
-            foreach (string text in all)
+            foreach (string text in lines.Split('\n'))
             {
                 string line = text.Trim('\r', ' ');
                 if (line.Length == 0) continue;
@@ -40,7 +39,7 @@ namespace RelicLoadoutJournal
                 }
                 else output.Add(line);
             }
-            return string.Join(",\n", output.ToArray());
+            return string.Join(",\n", output);
         }
     }
 
@@ -67,8 +66,7 @@ namespace RelicLoadoutJournal
                     m => {
                         // ".*" stops at a newline, so each stat line is coloured separately. A
                         // prefix that is not a Colors name is left unchanged.
-                        Colors color;
-                        return System.Enum.TryParse(m.Groups[1].Value, out color)
+                        return System.Enum.TryParse(m.Groups[1].Value, out Colors color)
                             ? "<color=#" + ColorUtility.ToHtmlStringRGB(UserInterfaceManager.Instance.GetColorByType(color)) + ">" + m.Groups[2].Value + "</color>"
                             : m.Value;
                     });
