@@ -306,20 +306,20 @@ namespace RelicLoadoutJournal
         /// </summary>
         private void FitLauncher()
         {
-            Vector3 safeLeftTop = viewport.TransformPoint(new Vector3(viewport.rect.xMin, viewport.rect.center.y));
+            Vector3 leftEdge = viewport.TransformPoint(new Vector3(viewport.rect.xMin, viewport.rect.center.y));
             // The canvas's left edge, taken at its vertical centre, is converted into Play's local
             // space. The width is that gap minus 22, clamped between 1 and Play's own width.
-            float width = Mathf.Clamp(play.rect.xMin - play.InverseTransformPoint(safeLeftTop).x - 22f, 1f, play.rect.width);
-            RectTransform transform = (RectTransform)launcher.transform;
-            if(!Mathf.Approximately(transform.rect.width, width))
-                transform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
+            float width = Mathf.Clamp(play.rect.xMin - play.InverseTransformPoint(leftEdge).x - 22f, 1f, play.rect.width);
+            RectTransform launcherTransform = (RectTransform)launcher.transform;
+            if(!Mathf.Approximately(launcherTransform.rect.width, width))
+                launcherTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Horizontal, width);
             Vector2 position = play.anchoredPosition;
             // This puts the launcher's right edge 12 units left of Play's left edge. For example,
             // with pivot x 0.5 and width 200, the pivot sits 112 units left of that edge.
-            position.x += play.rect.xMin - 12f - (1f - transform.pivot.x) * width;
+            position.x += play.rect.xMin - 12f - (1f - launcherTransform.pivot.x) * width;
             // Values are written only when they change, so calling this every frame does not keep
             // reassigning the same layout.
-            if(transform.anchoredPosition != position) transform.anchoredPosition = position;
+            if(launcherTransform.anchoredPosition != position) launcherTransform.anchoredPosition = position;
         }
 
         private void Fit()
@@ -542,10 +542,10 @@ namespace RelicLoadoutJournal
             RectTransform frame = Box(parent, caption, Color.white);
             // Every button copies the Play button's sprite, slicing type and pixels-per-unit
             // multiplier.
-            Image source = frame.GetComponent<Image>(); source.sprite = buttonStyle.sprite;
-            source.type = buttonStyle.type; source.pixelsPerUnitMultiplier = buttonStyle.pixelsPerUnitMultiplier;
+            Image background = frame.GetComponent<Image>(); background.sprite = buttonStyle.sprite;
+            background.type = buttonStyle.type; background.pixelsPerUnitMultiplier = buttonStyle.pixelsPerUnitMultiplier;
             JournalButton button = frame.gameObject.AddComponent<JournalButton>();
-            button.targetGraphic = source; button.colors = ButtonColors(cancel, titleLauncher);
+            button.targetGraphic = background; button.colors = ButtonColors(cancel, titleLauncher);
             button.onClick.AddListener(() => click());
             TextMeshProUGUI text = Label(frame, caption, 28f, Color.white);
             // Plates are chosen to match the colour palette: launcher, cancel or ordinary action.
